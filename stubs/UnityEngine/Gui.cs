@@ -59,14 +59,14 @@ namespace UnityEngine
         public static Matrix4x4 matrix;
         public static bool enabled = true;
 
-        internal static void Drawn(string line)
+        internal static void Draw(string line)
         {
             if (Event.current.type == EventType.Repaint) PlayerLoop.Drawn.Add(line);
         }
 
         public static void Box(Rect position, GUIContent content) { }
-        public static void Label(Rect position, string text) { Drawn(text); }
-        public static void DrawTexture(Rect position, Texture2D image) { Drawn("texture " + position.width.ToString("0") + " wide " + color); }
+        public static void Label(Rect position, string text) { Draw(text); }
+        public static void DrawTexture(Rect position, Texture2D image) { Draw("texture " + position.width.ToString("0") + " wide " + color); }
         public static void DragWindow(Rect position) { }
 
         // A group shifts the mouse into its own coordinates until it ends.
@@ -99,14 +99,14 @@ namespace UnityEngine
 
         public static Rect Window(int id, Rect rect, GUI.WindowFunction func, string text, params GUILayoutOption[] options)
         {
-            GUI.Drawn("== " + text + " ==");
+            GUI.Draw("== " + text + " ==");
             func(id);
             return rect;
         }
 
         public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
-        public static void Label(string text, params GUILayoutOption[] options) { GUI.Drawn(text); }
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Drawn(text); }
+        public static void Label(string text, params GUILayoutOption[] options) { GUI.Draw(text); }
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Draw(text); }
         public static void Space(float pixels) { }
         public static void BeginHorizontal() { }
         public static void EndHorizontal() { }
@@ -114,7 +114,7 @@ namespace UnityEngine
 
         public static bool Button(string text)
         {
-            GUI.Drawn("[" + text + "]" + (GUI.enabled ? "" : " (disabled)"));
+            GUI.Draw("[" + text + "]" + (GUI.enabled ? "" : " (disabled)"));
             if (!GUI.enabled || text != pressed) return false;
             pressed = null;
             return true;
