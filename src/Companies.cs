@@ -41,10 +41,10 @@ namespace KillerKontracts
             // Example: "Rockomax Conglomerate" becomes "rockomaxconglomerate". Null gives an empty
             // string.
             if (string.IsNullOrEmpty(s)) return "";
-            var sb = new List<char>();
+            var chars = new List<char>();
             foreach (char c in s)
-                if (char.IsLetterOrDigit(c)) sb.Add(char.ToLowerInvariant(c));
-            return new string(sb.ToArray());
+                if (char.IsLetterOrDigit(c)) chars.Add(char.ToLowerInvariant(c));
+            return new string(chars.ToArray());
         }
 
         public static Company Register(string id, string title)
