@@ -93,7 +93,7 @@ namespace KillerKontracts
             if (alt && Input.GetKeyDown(KeyCode.R)) showStandings = !showStandings;
         }
 
-        /// <summary>Suppression of the card itself: withdraw hostile companies' offers on sight.</summary>
+        /// <summary>Withdraws hostile companies' offers on sight.</summary>
         void FilterOffers()
         {
             // Nothing is filtered until both the contract system and the save data exist.
