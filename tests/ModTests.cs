@@ -13,13 +13,13 @@ namespace KillerKontracts.Tests
     /// Each test starts the mod as the game does, drives it through the stand-ins as the example
     /// does, and destroys it afterwards. Each test names its own companies.
     /// </summary>
-    public class JobTests : IDisposable
+    public class ModTests : IDisposable
     {
         const string Ink = " wide RGBA(0.55, 0.80, 1.00, 1.00)";
         readonly RivalryScenario scenario;
         readonly SigningWindow window;
 
-        public JobTests()
+        public ModTests()
         {
             ContractSystem.Instance = new ContractSystem();
             scenario = new GameObject().AddComponent<RivalryScenario>();
@@ -94,21 +94,21 @@ namespace KillerKontracts.Tests
         [Fact]
         public void SigningWindowShowsTheFirstAcceptedContract()
         {
-            Companies.FromAgentName("Kerbodyne Job1");
-            GameEvents.Contract.onAccepted.Fire(Offer("Rockomax Job1", "Orbit Job1", 433 * 6 * 3600.0));
-            GameEvents.Contract.onAccepted.Fire(Offer("Rockomax Job1", "Second Job1"));
+            Companies.FromAgentName("Kerbodyne Window");
+            GameEvents.Contract.onAccepted.Fire(Offer("Rockomax Window", "First contract", 433 * 6 * 3600.0));
+            GameEvents.Contract.onAccepted.Fire(Offer("Rockomax Window", "Second contract"));
             PlayerLoop.RunFrame();
-            Assert.StartsWith("== Contract Agreement ==\nRockomax Job1\nOrbit Job1\nFly it.\nAdvance: 1,000 funds\n" +
-                "Reward: 2,000 funds, 3 science, 4 reputation\nDeadline: Y2, D8\nSigning: +10 standing with Rockomax Job1. " +
+            Assert.StartsWith("== Contract Agreement ==\nRockomax Window\nFirst contract\nFly it.\nAdvance: 1,000 funds\n" +
+                "Reward: 2,000 funds, 3 science, 4 reputation\nDeadline: Y2, D8\nSigning: +10 standing with Rockomax Window. " +
                 "Rivals lose 5: ", Drawn);
-            Assert.Contains("Kerbodyne Job1", Drawn);
-            Assert.DoesNotContain("Second Job1", Drawn);
+            Assert.Contains("Kerbodyne Window", Drawn);
+            Assert.DoesNotContain("Second contract", Drawn);
         }
 
         [Fact]
         public void PadInksFromInsideOnlyAndSignWaitsFor120Pixels()
         {
-            Accept(Offer("Pad Job2"));
+            Accept(Offer("Pad Inc"));
             Stroke(50f, 600f, 400f);
             Stroke(50f, 10f, 11f, 12f, 112f);
             Click("Sign & Accept");
@@ -125,34 +125,34 @@ namespace KillerKontracts.Tests
         [Fact]
         public void SignAndAcceptRecordsTheContractAndMovesStandingOnce()
         {
-            var rival = Companies.FromAgentName("Kerbodyne Job3");
-            var bystander = Companies.FromAgentName("Bystander Job3");
+            var rival = Companies.FromAgentName("Kerbodyne Signing");
+            var bystander = Companies.FromAgentName("Bystander Signing");
             Planetarium.UT = 777;
-            var c = Accept(Offer("Rockomax Job3", "Sign Job3"));
+            var c = Accept(Offer("Rockomax Signing", "Signed contract"));
             Sign();
             var r = scenario.Signed.Single();
-            Assert.Equal(new[] { c.ContractGuid.ToString(), "Sign Job3", "rockomaxjob3", "0.040,0.500;0.340,0.500" },
+            Assert.Equal(new[] { c.ContractGuid.ToString(), "Signed contract", "rockomaxsigning", "0.040,0.500;0.340,0.500" },
                 new[] { r.Guid, r.Title, r.CompanyId, r.Strokes });
             Assert.Equal(777, r.UT);
-            scenario.RecordSignature(c, Companies.Find("rockomaxjob3"), "");
+            scenario.RecordSignature(c, Companies.Find("rockomaxsigning"), "");
             Assert.Single(scenario.Signed);
             Assert.Equal(new[] { 10f, -5f, -2f },
-                new[] { scenario.GetStanding("rockomaxjob3"), scenario.GetStanding(rival.Id), scenario.GetStanding(bystander.Id) });
+                new[] { scenario.GetStanding("rockomaxsigning"), scenario.GetStanding(rival.Id), scenario.GetStanding(bystander.Id) });
         }
 
         [Fact]
         public void TearUpCancelsWithoutStandingAndShowsTheNextBlank()
         {
-            var first = Offer("Torn Job4", "First Job4");
-            var next = Offer("Torn Job4", "Next Job4");
+            var first = Offer("Torn Up Inc", "First contract");
+            var next = Offer("Torn Up Inc", "Next contract");
             Accept(first);
             Accept(next);
             Stroke(65f, 20f, 170f);
             Click("Tear Up");
             Assert.Equal(Contract.State.Cancelled, first.ContractState);
-            Assert.Equal(0f, scenario.GetStanding("tornjob4"));
+            Assert.Equal(0f, scenario.GetStanding("tornupinc"));
             Assert.Empty(scenario.Signed);
-            Assert.Contains("Next Job4", Drawn);
+            Assert.Contains("Next contract", Drawn);
             Assert.DoesNotContain("Deadline", Drawn);
             Assert.DoesNotContain("Rivals", Drawn);
             Assert.DoesNotContain(Ink, Drawn);
@@ -161,18 +161,18 @@ namespace KillerKontracts.Tests
         [Fact]
         public void AltRTogglesTheStandingsWindow()
         {
-            scenario.AddStanding(Companies.FromAgentName("Up Job5").Id, 9.6f);
-            scenario.AddStanding(Companies.FromAgentName("Down Job5").Id, -60f);
-            Companies.FromAgentName("Zero Job5");
+            scenario.AddStanding(Companies.FromAgentName("Up Standings").Id, 9.6f);
+            scenario.AddStanding(Companies.FromAgentName("Down Standings").Id, -60f);
+            Companies.FromAgentName("Zero Standings");
             Input.Press(KeyCode.R);
             PlayerLoop.RunFrame();
             Assert.Empty(PlayerLoop.Drawn);
             AltR();
             Assert.StartsWith("== Company Standings (Alt+R) ==", Drawn);
             const string Back = "\ntexture 280 wide RGBA(1.00, 1.00, 1.00, 0.15)\ntexture ";
-            Assert.Contains("Up Job5\n+10  Neutral" + Back + "153 wide RGBA(0.30, 0.80, 0.40, 1.00)", Drawn);
-            Assert.Contains("Down Job5\n-60  Hostile" + Back + "56 wide RGBA(0.90, 0.30, 0.30, 1.00)", Drawn);
-            Assert.Contains("Zero Job5\n0  Neutral" + Back + "140 wide", Drawn);
+            Assert.Contains("Up Standings\n+10  Neutral" + Back + "153 wide RGBA(0.30, 0.80, 0.40, 1.00)", Drawn);
+            Assert.Contains("Down Standings\n-60  Hostile" + Back + "56 wide RGBA(0.90, 0.30, 0.30, 1.00)", Drawn);
+            Assert.Contains("Zero Standings\n0  Neutral" + Back + "140 wide", Drawn);
             AltR();
             Assert.Empty(PlayerLoop.Drawn);
             UnityEngine.Object.Destroy(scenario);
@@ -183,17 +183,17 @@ namespace KillerKontracts.Tests
         [Fact]
         public void HostileOffersAreWithdrawnAfter2sThenEvery3s()
         {
-            scenario.AddStanding(Companies.FromAgentName("Hostile Job6").Id, -50f);
-            var offer = Offer("Hostile Job6");
-            var active = Offer("Hostile Job6");
+            scenario.AddStanding(Companies.FromAgentName("Hostile Board").Id, -50f);
+            var offer = Offer("Hostile Board");
+            var active = Offer("Hostile Board");
             active.ContractState = Contract.State.Active;
-            var other = Offer("Other Job6");
+            var other = Offer("Other Board");
             PlayerLoop.RunFrame(1.9f);
             Assert.Equal(Contract.State.Offered, offer.ContractState);
             PlayerLoop.RunFrame(0.2f);
             Assert.Equal(new[] { Contract.State.Withdrawn, Contract.State.Active, Contract.State.Offered },
                 new[] { offer.ContractState, active.ContractState, other.ContractState });
-            var late = Offer("Hostile Job6");
+            var late = Offer("Hostile Board");
             PlayerLoop.RunFrame(2.8f);
             Assert.Equal(Contract.State.Offered, late.ContractState);
             PlayerLoop.RunFrame(0.2f);
@@ -203,45 +203,45 @@ namespace KillerKontracts.Tests
         [Fact]
         public void SignedContractsMoveStandingWhenCompletedOrFailed()
         {
-            var done = Accept(Offer("Done Job7"));
+            var done = Accept(Offer("Done Outcome"));
             Sign();
-            var failed = Accept(Offer("Failed Job7"));
+            var failed = Accept(Offer("Failed Outcome"));
             Sign();
             GameEvents.Contract.onCompleted.Fire(done);
             GameEvents.Contract.onFailed.Fire(failed);
-            GameEvents.Contract.onCompleted.Fire(Offer("Failed Job7"));
-            GameEvents.Contract.onFailed.Fire(Offer("Done Job7"));
-            Assert.Equal(10f - 2f + 15f, scenario.GetStanding("donejob7"));
-            Assert.Equal(10f - 20f, scenario.GetStanding("failedjob7"));
+            GameEvents.Contract.onCompleted.Fire(Offer("Failed Outcome"));
+            GameEvents.Contract.onFailed.Fire(Offer("Done Outcome"));
+            Assert.Equal(10f - 2f + 15f, scenario.GetStanding("doneoutcome"));
+            Assert.Equal(10f - 20f, scenario.GetStanding("failedoutcome"));
         }
 
         [Fact]
         public void SaveWritesEachStandingAndRecordAndLoadReplacesThem()
         {
-            Accept(Offer("Saved Job8", "Saved contract"));
+            Accept(Offer("Saved Inc", "Saved contract"));
             Sign();
             var node = new ConfigNode("SCENARIO");
             scenario.OnSave(node);
-            var standing = node.GetNodes("STANDING").Single(n => n.GetValue("id") == "savedjob8");
-            Assert.Equal(new[] { "Saved Job8", "10.00" }, new[] { standing.GetValue("title"), standing.GetValue("value") });
+            var standing = node.GetNodes("STANDING").Single(n => n.GetValue("id") == "savedinc");
+            Assert.Equal(new[] { "Saved Inc", "10.00" }, new[] { standing.GetValue("title"), standing.GetValue("value") });
             var signed = node.GetNodes("SIGNED").Single();
-            Assert.Equal(new[] { "Saved contract", "savedjob8", "0.040,0.500;0.340,0.500" },
+            Assert.Equal(new[] { "Saved contract", "savedinc", "0.040,0.500;0.340,0.500" },
                 new[] { signed.GetValue("title"), signed.GetValue("company"), signed.GetValue("strokes") });
 
-            scenario.AddStanding("unsavedjob8", 5f);
+            scenario.AddStanding("unsavedinc", 5f);
             var loaded = node.AddNode("STANDING");
-            loaded.AddValue("id", "loadedjob8");
-            loaded.AddValue("title", "Loaded Job8");
+            loaded.AddValue("id", "loadedinc");
+            loaded.AddValue("title", "Loaded Inc");
             loaded.AddValue("value", "-42.5");
             var broken = node.AddNode("STANDING");
-            broken.AddValue("id", "brokenjob8");
+            broken.AddValue("id", "brokeninc");
             broken.AddValue("value", "lots");
             node.AddNode("SIGNED").AddValue("ut", "never");
             scenario.OnLoad(node);
             Assert.Equal(new[] { 10f, -42.5f, 0f },
-                new[] { scenario.GetStanding("savedjob8"), scenario.GetStanding("loadedjob8"), scenario.GetStanding("unsavedjob8") });
-            Assert.Equal("Loaded Job8", Companies.Find("loadedjob8").Title);
-            Assert.Null(Companies.Find("brokenjob8"));
+                new[] { scenario.GetStanding("savedinc"), scenario.GetStanding("loadedinc"), scenario.GetStanding("unsavedinc") });
+            Assert.Equal("Loaded Inc", Companies.Find("loadedinc").Title);
+            Assert.Null(Companies.Find("brokeninc"));
             Assert.Equal(new[] { signed.GetValue("guid"), null }, scenario.Signed.Select(r => r.Guid));
             Assert.Equal(0, scenario.Signed[1].UT);
         }
@@ -249,7 +249,7 @@ namespace KillerKontracts.Tests
         [Fact]
         public void SavedStrokesDecodeToThePadsShapeSkippingMalformedPoints()
         {
-            Accept(Offer("Strokes Job9"));
+            Accept(Offer("Strokes Inc"));
             Stroke(26f, 50f, 250f);
             Stroke(104f, 450f);
             Click("Sign & Accept");
@@ -266,16 +266,16 @@ namespace KillerKontracts.Tests
         {
             Accept(Offer("-- ! --"));
             Assert.Empty(PlayerLoop.Drawn);
-            var signed = Accept(Offer("Guard Job1", "Signed Job1"));
+            var signed = Accept(Offer("Guard Queue", "Signed contract"));
             Sign();
             Accept(signed);
             Assert.Empty(PlayerLoop.Drawn);
-            var shown = Accept(Offer("Guard Job1", "Shown Job1"));
-            var queued = Accept(Offer("Guard Job1", "Queued Job1"));
+            var shown = Accept(Offer("Guard Queue", "Shown contract"));
+            var queued = Accept(Offer("Guard Queue", "Queued contract"));
             Accept(queued);
             Accept(shown);
             Click("Tear Up");
-            Assert.Contains("Queued Job1", Drawn);
+            Assert.Contains("Queued contract", Drawn);
             Click("Tear Up");
             Assert.Empty(PlayerLoop.Drawn);
         }
@@ -283,30 +283,30 @@ namespace KillerKontracts.Tests
         [Fact]
         public void AgentNamesBecomeCompaniesWithRivals()
         {
-            var co = Companies.FromAgentName("Rockomax Job10 Conglomerate!");
-            Assert.Equal("rockomaxjob10conglomerate", co.Id);
+            var co = Companies.FromAgentName("Rockomax Names Conglomerate!");
+            Assert.Equal("rockomaxnamesconglomerate", co.Id);
             Assert.Null(Companies.FromAgentName("-- ! --"));
             Companies.Register(co.Id, "");
-            Companies.FromAgentName("rockomax job10 conglomerate");
-            Assert.Equal("rockomax job10 conglomerate", co.Title);
+            Companies.FromAgentName("rockomax names conglomerate");
+            Assert.Equal("rockomax names conglomerate", co.Title);
             Companies.Register(co.Id, null);
-            Assert.Equal("rockomax job10 conglomerate", co.Title);
-            var rival = Companies.FromAgentName("Kerbodyne Job10");
-            var both = Companies.FromAgentName("Rockomax Kerbodyne Job10");
+            Assert.Equal("rockomax names conglomerate", co.Title);
+            var rival = Companies.FromAgentName("Kerbodyne Names");
+            var both = Companies.FromAgentName("Rockomax Kerbodyne Names");
             Assert.True(Companies.AreRivals(co, rival));
             Assert.True(Companies.AreRivals(rival, co));
             Assert.False(Companies.AreRivals(both, both));
-            Assert.False(Companies.AreRivals(co, Companies.FromAgentName("Other Job10")));
+            Assert.False(Companies.AreRivals(co, Companies.FromAgentName("Other Names")));
         }
 
         [Fact]
         public void StandingIsClampedAndTieredAtItsBoundaries()
         {
-            scenario.AddStanding("clampjob3", -98f);
-            scenario.AddStanding("clampjob3", -5f);
-            Assert.Equal(-100f, scenario.GetStanding("clampjob3"));
-            scenario.AddStanding("clampjob3", 250f);
-            Assert.Equal(100f, scenario.GetStanding("clampjob3"));
+            scenario.AddStanding("clamped", -98f);
+            scenario.AddStanding("clamped", -5f);
+            Assert.Equal(-100f, scenario.GetStanding("clamped"));
+            scenario.AddStanding("clamped", 250f);
+            Assert.Equal(100f, scenario.GetStanding("clamped"));
             Assert.Equal(new[] { "Hostile", "Cold", "Cold", "Neutral", "Neutral", "Friendly", "Friendly", "Preferred" },
                 new[] { -50f, -49.9f, -15.1f, -15f, 25f, 25.1f, 60f, 60.1f }.Select(RivalryScenario.TierName));
         }
