@@ -56,6 +56,6 @@ namespace UnityEngine
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
         public static float Max(float a, float b) { return a > b ? a : b; }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-        public static float InverseLerp(float a, float b, float value) { return a == b ? 0f : Clamp((value - a) / (b - a), 0f, 1f); }
+        public static float InverseLerp(float a, float b, float value) { return Clamp((value - a) / (b - a), 0f, 1f); }
     }
 }
